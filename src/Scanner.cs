@@ -106,6 +106,7 @@ namespace SurfaceScanner
         public void Release()
         {
             ScannerLib.ReleaseSC(scannerContext);
+            scannerContext = IntPtr.Zero;
         }
         public ScannerImage LoadImage(string path)
         {
