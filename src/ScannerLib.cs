@@ -156,7 +156,7 @@ namespace SurfaceScanner
             Slopes(sc, out p, out q);
             int w = sc.Width;
 
-            for (curv = 0; curv < maxv; )
+            for (curv = 0; curv < maxv; curv++)
             {
                 for (int y = 0; y < sc.Height - 1; y++)
                     for (int x = 0; x < w - 1; x++)
@@ -168,7 +168,6 @@ namespace SurfaceScanner
                         q[i] += d;
                         p[i + w] += d;
                     }
-                curv++;
             }
 
             for (int i = 0; i < p.Length; i++)
