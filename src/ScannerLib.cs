@@ -190,18 +190,12 @@ namespace SurfaceScanner
             float[] rows = new float[p.Length];
             float[] columns = new float[p.Length];
 
-            for (int x = 1; x < w; x++)
-                rows[x] = rows[x - 1] + p[x - 1];
-            for (int y = 1; y < sc.Height; y++)
-                columns[y * w] = columns[(y - 1) * w] + q[(y - 1) * w];
             for (int y = 0; y < sc.Height; y++)
                 for (int x = 0; x < w; x++)
                 {
                     int i = y * w + x;
-                    if (y > 0)
-                        rows[i] = rows[i - w] + q[i - w];
-                    if (x > 0)
-                        columns[i] = columns[i - 1] + p[i - 1];
+                    rows[i] = y > 0 ? rows[i - w] + q[i - w] : x > 0 ? rows[i - 1] + p[i - 1] : 0;
+                    columns[i] = x > 0 ? columns[i - 1] + p[i - 1] : y > 0 ? columns[i - w] + q[i - w] : 0;
                     sc.Heights[i] = (rows[i] + columns[i]) / 2;
                 }
         }
