@@ -220,6 +220,7 @@ namespace SurfaceScanner
 
             bmp1.UnlockBits(bmpData1);
             bmp2.UnlockBits(bmpData2);
+            bmp2.Dispose();
 
             return bmp1;
         }
@@ -239,8 +240,15 @@ namespace SurfaceScanner
             // DTD processing is prohibited and no resolver is set, so project files cannot pull in
             // external entities.
             XmlReader wr = new XmlTextReader(path) { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-            XmlData xmlData = (XmlData)xmls.Deserialize(wr);
-            wr.Close();
+            XmlData xmlData;
+            try
+            {
+                xmlData = (XmlData)xmls.Deserialize(wr);
+            }
+            finally
+            {
+                wr.Close();
+            }
 
             Scanner scanner = new Scanner();
             foreach (XmlImage image in xmlData.Images)

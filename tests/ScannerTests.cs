@@ -214,6 +214,7 @@ namespace SurfaceScanner.Tests
             scanner.Dispose();
             Assert.False(scanner.HasContext);
             Assert.Empty(scanner.Images);
+            scanner.Dispose();
         }
     }
 }
