@@ -118,13 +118,13 @@ namespace SurfaceScanner
             for (int i = 0; i < width - 1; i++)
                 for (int j = 0; j < height - 1; j++)
                 {
-                    float attitude1 = GetHeight(i, j) * scale;
-                    float attitude2 = GetHeight(i, j + 1) * scale;
-                    float attitude3 = GetHeight(i + 1, j + 1) * scale;
-                    float attitude4 = GetHeight(i + 1, j) * scale;
+                    float altitude1 = GetHeight(i, j) * scale;
+                    float altitude2 = GetHeight(i, j + 1) * scale;
+                    float altitude3 = GetHeight(i + 1, j + 1) * scale;
+                    float altitude4 = GetHeight(i + 1, j) * scale;
 
-                    float diff1 = attitude4 - attitude1;
-                    float diff2 = attitude2 - attitude1;
+                    float diff1 = altitude4 - altitude1;
+                    float diff2 = altitude2 - altitude1;
 
                     // The normal comes from the height step along x and along z with a unit y, so
                     // a flat cell gives (0, 1, 0).
@@ -132,13 +132,13 @@ namespace SurfaceScanner
 
 
                     SetVertexColor(i, j);
-                    GL.glVertex3f(0 + i, attitude1, 0 + j);
+                    GL.glVertex3f(0 + i, altitude1, 0 + j);
                     SetVertexColor(i, j);
-                    GL.glVertex3f(0 + i, attitude2, 1 + j);
+                    GL.glVertex3f(0 + i, altitude2, 1 + j);
                     SetVertexColor(i, j);
-                    GL.glVertex3f(1 + i, attitude3, 1 + j);
+                    GL.glVertex3f(1 + i, altitude3, 1 + j);
                     SetVertexColor(i, j);
-                    GL.glVertex3f(1 + i, attitude4, 0 + j);
+                    GL.glVertex3f(1 + i, altitude4, 0 + j);
                 }
             GL.glEnd();
 
@@ -206,15 +206,15 @@ namespace SurfaceScanner
 
             // Delta from the previous mouse position; the first move after entering can jump since
             // mouse starts at (0, 0).
-            Point last = Point.Subtract(e.Location, new Size(mouse));
+            Point delta = Point.Subtract(e.Location, new Size(mouse));
             if (e.Button == System.Windows.Forms.MouseButtons.Left)
             {
-                directA += last.X;
-                distance += last.Y;
+                directA += delta.X;
+                distance += delta.Y;
             }
             if (e.Button == System.Windows.Forms.MouseButtons.Right)
             {
-                directH += last.Y;
+                directH += delta.Y;
             }
             mouse = e.Location;
             ReDraw();
