@@ -239,15 +239,15 @@ namespace SurfaceScanner
             XmlSerializer xmls = new XmlSerializer(typeof(XmlData));
             // DTD processing is prohibited and no resolver is set, so project files cannot pull in
             // external entities.
-            XmlReader wr = new XmlTextReader(path) { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+            XmlReader reader = new XmlTextReader(path) { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
             XmlData xmlData;
             try
             {
-                xmlData = (XmlData)xmls.Deserialize(wr);
+                xmlData = (XmlData)xmls.Deserialize(reader);
             }
             finally
             {
-                wr.Close();
+                reader.Close();
             }
 
             Scanner scanner = new Scanner();
