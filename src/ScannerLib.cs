@@ -216,7 +216,7 @@ namespace SurfaceScanner
                 }
             Marshal.Copy(data, 0, bmp, data.Length);
         }
-        static float Part(float n)
+        static float ToColor(float n)
         {
             return (n + 1) / 2;
         }
@@ -224,17 +224,17 @@ namespace SurfaceScanner
         public static void NormalToBmp(IntPtr context, IntPtr bmp)
         {
             Context sc = Get(context);
-            ToBmp(sc, bmp, (i) => new float[] { Part(sc.NX[i]), Part(sc.NY[i]), Part(sc.NZ[i]) });
+            ToBmp(sc, bmp, (i) => new float[] { ToColor(sc.NX[i]), ToColor(sc.NY[i]), ToColor(sc.NZ[i]) });
         }
         public static void NormalToDxyBmp(IntPtr context, IntPtr bmp)
         {
             Context sc = Get(context);
-            ToBmp(sc, bmp, (i) => new float[] { Part(sc.NX[i]), Part(sc.NY[i]), 0 });
+            ToBmp(sc, bmp, (i) => new float[] { ToColor(sc.NX[i]), ToColor(sc.NY[i]), 0 });
         }
         public static void NormalToDzBmp(IntPtr context, IntPtr bmp)
         {
             Context sc = Get(context);
-            ToBmp(sc, bmp, (i) => new float[] { Part(sc.NZ[i]), Part(sc.NZ[i]), Part(sc.NZ[i]) });
+            ToBmp(sc, bmp, (i) => new float[] { ToColor(sc.NZ[i]), ToColor(sc.NZ[i]), ToColor(sc.NZ[i]) });
         }
         public static void ErrorToBmp(IntPtr context, IntPtr bmp)
         {
